@@ -1,21 +1,16 @@
 using System;
 using System.Drawing;
 using System.Reflection;
-using Box.Excel.AddIn.Enums;
 using Box.Excel.AddIn.Localization;
 using Box.GlobalLibrary;
 using Microsoft.Win32;
 using System.Security.Cryptography;
 using System.IO;
 using System.Collections.Generic;
-using Microsoft.Office.Tools;
 using Box.Backstage.Globals;
-using Box.Excel.AddIn.Extensions;
 using System.Windows.Forms;
-using Box.Excel.AddIn.Backstage;
 using System.Threading;
 using System.Globalization;
-using Box.Excel.AddIn.Extension;
 using Microsoft.Office.Core;
 using System.Linq;
 

@@ -1,0 +1,9 @@
+using System.Resources;
+
+namespace Box.Excel.AddIn.Properties
+{
+    internal class Resources
+    {
+        internal static readonly ResourceManager ResourceManager = new ResourceManager(typeof(Resources));
+    }
+}
