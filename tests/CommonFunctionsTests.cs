@@ -157,7 +157,7 @@ public class CommonFunctionsTests : IDisposable
 
         CommonFunctions.OpenFile(Workbook("a.csv"));
         Assert.Equal("csv", CommonFunctions.GetValidExtension());
-        Assert.Equal(new[] { "xlsx", "xlsm", "xlsb", "xls", "csv" }, CommonFunctions.GetValidExtensions());
+        Assert.True(CommonFunctions.GetValidExtensions().SetEquals(new[] { "xlsx", "xlsm", "xlsb", "xls", "csv" }));
     }
 
     [Fact]
