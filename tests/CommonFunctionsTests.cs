@@ -14,10 +14,10 @@ public class CommonFunctionsTests : IDisposable
 {
     private readonly string _folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName;
 
-    // Does the host's part: a stand-in Excel of the given version and UI language loads the add-in.
-    private static Microsoft.Office.Interop.Excel.Application Start(string version = "16.0", int language = 1033)
+    // Does the host's part: a stand-in Excel of the given UI language loads the add-in.
+    private static Microsoft.Office.Interop.Excel.Application Start(int language = 1033)
     {
-        var application = new Microsoft.Office.Interop.Excel.Application(version, language);
+        var application = new Microsoft.Office.Interop.Excel.Application("16.0", language);
         new ThisAddIn(application).OnStartup();
         return application;
     }
