@@ -365,25 +365,27 @@ namespace Box.Backstage.Utils
 
         public static bool DoNotAddFooter()
         {
-            RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Box\\Box for Office");
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Box\\Box for Office"))
+            {
+                // Only the presence of the value matters. Any data, including 0 or an empty string,
+                // turns the footer off.
+                if (key != null && key.GetValue("EmailFooterDisabled") != null)
+                    return true;
+            }
 
-            // Only the presence of the value matters. Any data, including 0 or an empty string,
-            // turns the footer off.
-            if (key != null && key.GetValue("EmailFooterDisabled") != null)
-                return true;
-            
             return false;
         }
 
         public static bool OutlookPromptDisabled()
         {
-            RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Box\\Box for Office");
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey("Software\\Box\\Box for Office"))
+            {
+                // As with the footer flag, the value is not read. Its mere presence under HKLM
+                // disables the prompt.
+                if (key != null && key.GetValue("OutlookPromptDisabled") != null)
+                    return true;
+            }
 
-            // As with the footer flag, the value is not read. Its mere presence under HKLM
-            // disables the prompt.
-            if (key != null && key.GetValue("OutlookPromptDisabled") != null)
-                return true;
-            
             return false;
         }
 
