@@ -64,9 +64,7 @@ namespace Box.Backstage.Utils
 
         private static string GetFullDocumentName()
         {
-            string nameString = String.Empty;
-            nameString = Box.Excel.AddIn.Globals.ThisAddIn.Application.ActiveWorkbook.FullName;
-            return nameString;
+            return Box.Excel.AddIn.Globals.ThisAddIn.Application.ActiveWorkbook.FullName;
         }
 
         public static string FullDocumentName()
@@ -263,13 +261,10 @@ namespace Box.Backstage.Utils
 
         public static void FireEvent(Object obj, EventHandler eventHandler)
         {
-            // Copying the delegate first keeps the null check and the call on the same handler
-            // list.
-            EventHandler eh = eventHandler;
-            if (eh != null)
+            if (eventHandler != null)
             {
                 // Handlers receive null rather than EventArgs.Empty.
-                eh(obj, null);
+                eventHandler(obj, null);
             }
         }
 
@@ -283,8 +278,7 @@ namespace Box.Backstage.Utils
         /// <returns></returns>
         public static string AppVersion()
         {
-            String version = Box.Excel.AddIn.Globals.ThisAddIn.Application.Version;
-            return version;
+            return Box.Excel.AddIn.Globals.ThisAddIn.Application.Version;
         }
 
         /// <summary>
@@ -293,8 +287,7 @@ namespace Box.Backstage.Utils
         /// <returns></returns>
         public static string AppName()
         {
-            string name = "Excel";
-            return name;
+            return "Excel";
         }
 
         public static bool IsADocumentOpen()
@@ -431,18 +424,16 @@ namespace Box.Backstage.Utils
 
         public static System.Drawing.Point PointBelow(Control control)
         {
-            var topLeft = control.Location;
             // The point sits 10 pixels below the control's bottom edge: Location (20,30) with
             // Height 25 gives (20,65).
-            return new System.Drawing.Point(topLeft.X, control.Location.Y + control.Height + 10);
+            return new System.Drawing.Point(control.Location.X, control.Location.Y + control.Height + 10);
         }
 
         public static System.Drawing.Point PointRightTo(Control control)
         {
-            var topLeft = control.Location;
             // The point sits 10 pixels right of the control's right edge: Location (20,30) with
             // Width 100 gives (130,30).
-            return new System.Drawing.Point(topLeft.X + control.Width + 10, control.Location.Y);
+            return new System.Drawing.Point(control.Location.X + control.Width + 10, control.Location.Y);
         }
 
         internal static void DeleteFiles(params string[] path)
