@@ -189,7 +189,7 @@ namespace Box.Backstage.Utils
                 saveType = Constants.AllowedExtensions[ext];
             }
             
-            ((Microsoft.Office.Interop.Excel._Workbook)Box.Excel.AddIn.Globals.ThisAddIn.Application.ActiveWorkbook).SaveAs(savePath, saveType,
+            Box.Excel.AddIn.Globals.ThisAddIn.Application.ActiveWorkbook.SaveAs(savePath, saveType,
                             Missing.Value, Missing.Value, Missing.Value,
                             Missing.Value, Microsoft.Office.Interop.Excel.XlSaveAsAccessMode.xlNoChange,
                             Missing.Value, Missing.Value, Missing.Value,

@@ -59,12 +59,7 @@ namespace Microsoft.Office.Interop.Excel
         }
     }
 
-    public interface _Workbook
-    {
-        void SaveAs(object Filename, object FileFormat, params object[] options);
-    }
-
-    public class Workbook : _Workbook
+    public class Workbook
     {
         private readonly byte[] _content;
 
